@@ -62,11 +62,12 @@ public class Panel_BuildingProduceList : Panel_Base
         }
         item.m_loading.fillAmount = data.progress;
         item.m_Del.SetSelectedPage("Yes");
-        // Rows are recycled, so each handler is removed before it is added to avoid stacking. The
-        // loop and up handlers are added without a removal.
+        // Rows are recycled, so each handler is removed before it is added to avoid stacking.
         item.m_n14.onClick.Remove(RemoveTask);
         item.m_n14.onClick.Add(RemoveTask);
+        item.m_Loop.onClick.Remove(LoopTask);
         item.m_Loop.onClick.Add(LoopTask);
+        item.m_Up.onClick.Remove(UpTask);
          item.m_Up.onClick.Add(UpTask);
         string tp = data.thingDef.ThingName + "\n" + data.thingDef.Desc;
        

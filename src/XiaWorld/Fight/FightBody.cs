@@ -348,7 +348,7 @@ namespace XiaWorld.Fight
             string skillname = cast.Skill;
             float lastcast = 0;
             Skills.TryGetValue(skillname, out lastcast);
-            FightSkillDef def = FightMgr.Instance.GetSkillDef(skillname);
+            FightSkillDef def = FightMgr.Instance.SkillTemplate.GetDef(skillname);
 
             float ling = def.LingCost;
 
@@ -361,7 +361,7 @@ namespace XiaWorld.Fight
             ItemThing wp = null;
             if (def.NormalAtk > 0)
             {
-                wp = Npc.Equip.GetWeapon();
+                wp = GetWeapon();
                 // Normal attacks are paced by weapon speed: AttackSpeed 2 means at least 0.5
                 // seconds between casts. Other skills use the CD computed by FightMgr. A skill
                 // with no entry counts as last cast at 0.
@@ -808,11 +808,11 @@ namespace XiaWorld.Fight
         public ItemThing GetWeapon()
         {
             // An attack fabao takes priority over a normal weapon.
-            ItemThing wp = Npc.GetEquip(g_emEquipType.AtkFabao);
+            ItemThing wp = Npc.Equip.GetEquip(g_emEquipType.AtkFabao);
             if (wp != null)
                 return wp;
 
-            return Npc.GetEquip(g_emEquipType.Weapon);
+            return Npc.Equip.GetEquip(g_emEquipType.Weapon);
         }
 
         public bool CastSkill(string name, Thing who = null, int key = 0)
