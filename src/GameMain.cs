@@ -16,7 +16,7 @@ namespace XiaWorld
         // artifacts lose no ling
         public bool GodFabao;
 
-        public void Awake()
+        private void Awake()
         {
             Instance = this;
             var defs = Load<DefData>("Defs.json");

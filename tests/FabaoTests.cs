@@ -23,8 +23,11 @@ public class FabaoTests : GameTest
     [Fact]
     public void TheArtifactFliesToItsTargetAndHitsIt()
     {
-        FabaoBase fab = Out(1, 4);
+        FabaoBase fab = Out(1, 3);
+        Npc(1).FightWith(Npc(4));
         Assert.Same(Npc(4).FightBody, fab.Target);
+        Assert.True(Npc(1).FightBody.IsFighting);
+        Assert.NotEqual(g_emFaBaoState.Back, fab.State);
         for (int i = 0; i < 200 && Npc(4).Hp == 100; i++)
             Step(0.05f);
         Assert.True(Npc(4).Hp < 100);
@@ -141,6 +144,10 @@ public class FabaoTests : GameTest
         Assert.False(Npc(1).Equip.GetEquip(g_emEquipType.AtkFabao).Fabao.IsFighting);
 
         fab = Out(1, 3);
+        fab.Recall();
+        Step(0.05f);
+        Assert.False(fab.IsVaild);
+        fab = Out(1, 3);
         fab.Recall(true);
         Assert.False(fab.IsVaild);
         Assert.Empty(Npc(1).FightBody.FabaoIDs);
@@ -158,6 +165,8 @@ public class FabaoTests : GameTest
         Assert.True(item.AtG);
         Assert.Equal(GridMgr.Inst.Postion2Key(fab.Pos), item.Key);
         Assert.False(item.Actable);
+        Npc(2).Equip.EquipItem(g_emEquipType.AtkFabao, item);
+        Assert.Null(Npc(2).Equip.GetEquip(g_emEquipType.AtkFabao));
     }
 
     [Fact]

@@ -24,9 +24,11 @@ public class FightBodyTests : GameTest
     {
         Npc(1).Equip.GetEquip(g_emEquipType.AtkFabao).AddLing(-100);
         Npc(1).FightWith(Npc(3));
+        Npc(2).FightWith(Npc(3));
         Step(0.1f);
         Assert.True(Npc(1).FightBody.IsFighting);
         Assert.Empty(Npc(1).FightBody.FabaoIDs);
+        Assert.Empty(Npc(2).FightBody.FabaoIDs);
     }
 
     [Fact]
@@ -38,7 +40,7 @@ public class FightBodyTests : GameTest
         Assert.Null(wolf.FindNextTarget());
         Put<Npc>("Npc_Rabbit", 19, 18);
         Assert.Null(wolf.FindNextTarget());
-        var rabbit = Put<Npc>("Npc_Rabbit", 3, 12);
+        var rabbit = Put<Npc>("Npc_Rabbit", 18, 17);
         Assert.Same(rabbit, wolf.FindNextTarget());
 
         Assert.Null(Npc(1).FightBody.FindNextTarget());
@@ -125,9 +127,13 @@ public class FightBodyTests : GameTest
         Assert.False(Npc(1).IsFlying);
         Assert.Equal(g_emFaBaoState.Back, fab.State);
 
-        Npc(2).FightWith(Npc(4));
+        Npc(2).FightWith(Npc(3));
+        Npc(4).FightBody.FightBegin();
+        Npc(3).ReduceDamage(1000, null);
+        Assert.Equal(g_emNpcHealthState.Dead, Npc(3).HealthState);
+        Step(0.1f);
+        Assert.Same(Npc(4), Npc(2).FightBody.Target);
         Npc(4).ReduceDamage(1000, null);
-        Assert.Equal(g_emNpcHealthState.Dead, Npc(4).HealthState);
         Step(0.1f);
         Assert.False(Npc(2).FightBody.IsFighting);
         Assert.Null(Npc(2).JobEngine.CurJob);

@@ -92,6 +92,9 @@ public class ProduceTests : GameTest
         Wnd_SelectStuff.Instance.GetChild("任意").onClick.Call();
         Assert.Null(Machine.m_lisProduceList[1].StuffDef);
         Assert.Equal("res/Sprs/ui/icon_anything", Row(1).m_Stuff.icon);
+        Row(1).onRightClick.Call();
+        Click(12.5f, 2.5f);
+        Assert.False(Wnd_SelectStuff.Instance.isShowing);
     }
 
     [Fact]

@@ -51,6 +51,11 @@ public class SelectTests : GameTest
         Click(12.5f, 2.5f);
         Assert.Equal(g_emSelectThingSort.None, Select.CurSelectType);
         Assert.False(Wnd_GameMain.Instance.m_info.visible);
+        Get<PlantThing>(30).ReduceDamage(1000, null);
+        Click(20.5f, 14.5f);
+        Click(20.5f, 14.5f);
+        Click(20.5f, 14.5f);
+        Assert.Equal(g_emSelectThingSort.StorageSpace, Select.CurSelectType);
     }
 
     [Fact]
