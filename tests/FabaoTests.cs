@@ -151,6 +151,14 @@ public class FabaoTests : GameTest
         fab.Recall(true);
         Assert.False(fab.IsVaild);
         Assert.Empty(Npc(1).FightBody.FabaoIDs);
+
+        fab = Out(1, 3);
+        Npc(1).FightBody.RecallFaBao(true);
+        Assert.False(fab.IsVaild);
+        Assert.Empty(Npc(1).FightBody.FabaoIDs);
+        Step(0.05f);
+        Assert.True(FightMgr.Instance.FabaoMgr.GetFaBao(Npc(1).FightBody.FabaoID).IsVaild);
+        Assert.NotEqual(fab.ID, Npc(1).FightBody.FabaoID);
     }
 
     [Fact]

@@ -770,7 +770,7 @@ namespace XiaWorld.Fight
         {
             // 法宝回收
             
-            foreach (int id in FabaoIDs)
+            foreach (int id in FabaoIDs.ToArray())
             {
                 FabaoBase fab = FightMgr.Instance.FabaoMgr.GetFaBao(id);
                 if (fab != null)
