@@ -97,7 +97,9 @@ public class Panel_BuildingProduceList : Panel_Base
             tp += "\n\n"+string.Format("{0}指定",ThingMgr.Instance.FindThingByID(data.Maker).GetName());
             item.data = data.Maker;
             item.data2 = Building.ID;
+            item.onRollOver.Remove(OnProduceBntTouchBegin);
             item.onRollOver.Add(OnProduceBntTouchBegin);
+            item.onRollOut.Remove(OnProduceBntTouchEnd);
             item.onRollOut.Add(OnProduceBntTouchEnd);
         }else
         {

@@ -62,6 +62,14 @@ public class FabaoTests : GameTest
         b.FB_LockCount = 3;
         a.Step(0.05f);
         Assert.Same(Npc(3).FightBody, a.Target);
+        b.FB_LockCount = 0;
+        a.SetTarget(b);
+        a.SetPos(b.Pos);
+        a.State = g_emFaBaoState.Atk;
+        a.Step(0.05f);
+        b.NeedLing = true;
+        a.Step(0.05f);
+        Assert.Equal(0, b.FB_LockCount);
     }
 
     [Fact]

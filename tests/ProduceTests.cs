@@ -121,5 +121,9 @@ public class ProduceTests : GameTest
         Assert.Equal(new Thing[] { Npc(1), Get<BuildingThing>(20) }, MapRender.Instance.LineView.Lines[998]);
         Row(2).onRollOut.Call();
         Assert.Empty(MapRender.Instance.LineView.Lines);
+        Row(2).m_Up.onClick.Call();
+        Step(0.1f);
+        Row(2).onRollOver.Call();
+        Assert.Empty(MapRender.Instance.LineView.Lines);
     }
 }

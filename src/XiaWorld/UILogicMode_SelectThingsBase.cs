@@ -168,7 +168,7 @@ namespace XiaWorld
         }
         public override void OnDraging(Vector3 pos, int key,int bnt)
         {
-            if(bnt !=0 || !CanDrag)return;
+            if(bnt !=0 || !CanDrag || !IsDraging)return;
             Vector3 pos2 = pos + new Vector3(0.5f,0.5f,0);
             int key2 = GridMgr.Inst.Postion2Key(pos2);
             // The preview is rebuilt only when the cursor enters a new tile, because each rebuild

@@ -291,7 +291,7 @@ namespace XiaWorld.Fight
                         continue;
                     // Candidates that are recharging, empty, locked by more than two attackers, or
                     // this artifact itself are skipped.
-                    if (fb.NeedLing || fb.Ling == 0 || fb.FB_LockCount > 2 || fb == this)
+                    if (fb.NeedLing || fb.Ling <= 0 || fb.FB_LockCount > 2 || fb == this)
                         continue;
                     if (fb.IsJieCloud)
                     {
@@ -765,7 +765,7 @@ namespace XiaWorld.Fight
 
             if (Target == null || !Target.FB_IsVaild)
             {
-                Target = null;
+                SetTarget(null);
                 return true;
             }
 

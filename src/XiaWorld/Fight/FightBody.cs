@@ -1008,8 +1008,8 @@ namespace XiaWorld.Fight
         {
             get
             {
-                // Lazily resolved from ThingID after load. The setter stores only the ID, and the
-                // getter caches the thing on its first read.
+                // Lazily resolved from ThingID after load. The setter stores the thing with its ID,
+                // and the getter caches the thing on its first read.
                 if (_Thing == null && ThingID > 0)
                     _Thing = ThingMgr.Instance.FindThingByID(ThingID);
                 return _Thing;
@@ -1023,6 +1023,7 @@ namespace XiaWorld.Fight
                 }
                 else
                 {
+                    _Thing = value;
                     ThingID = value.ID;
                 }
             }
