@@ -112,18 +112,18 @@ public class Panel_BuildingProduceList : Panel_Base
     }
     void LoopTask(EventContext context)
     {
-        var evt = (GButton)context.sender;
+        var button = (GButton)context.sender;
         // The row index comes from the row's position in the list, so it matches the queue index
         // only while the list mirrors the queue order.
-        int index = m_list.GetChildIndex(evt.parent);
+        int index = m_list.GetChildIndex(button.parent);
         OnLoopTaskIndex = index;
         LoopMenu.Show();
         
     }
     void UpTask(EventContext context)
     {
-        var evt = (GButton)context.sender;
-        int index = m_list.GetChildIndex(evt.parent);
+        var button = (GButton)context.sender;
+        int index = m_list.GetChildIndex(button.parent);
         Building.ProduceMachine.UpTask(index);
     }
      void MenuItemCallback(EventContext context)
@@ -144,14 +144,12 @@ public class Panel_BuildingProduceList : Panel_Base
     }
     void OnProduceBntTouchEnd(EventContext context)
     {
-        GObject sender = context.sender as GObject;
-        int npcID = (int)sender.data;
         MapRender.Instance.LineView.SetLine(998);
     }
      void RemoveTask(EventContext context)
     {
-        var evt = (GButton)context.sender;
-        int index = m_list.GetChildIndex(evt.parent);
+        var button = (GButton)context.sender;
+        int index = m_list.GetChildIndex(button.parent);
 
         Building.ProduceMachine.RemoveTask(index, true);
         // The removal is recorded for replay with the same index that was removed.
