@@ -259,7 +259,7 @@ namespace XiaWorld.Fight
         {
             // Setting the same target again returns early, so a repeated call cannot bump the lock
             // count twice.
-            if (target == (Target as IFaBaoTarget))
+            if (target == Target)
                 return;
             if (target == this)
                 return;
@@ -278,12 +278,12 @@ namespace XiaWorld.Fight
             IFaBaoTarget target = null;
             if (IsPractice)
                 return target;
-            int camp = (int)(Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend ? g_emFightCamp.Enemy : g_emFightCamp.Player);
-            var fabaoids = FightMgr.Instance.FabaoMgr.GetFabaosByCamp((g_emFightCamp)camp);
+            g_emFightCamp camp = Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend ? g_emFightCamp.Enemy : g_emFightCamp.Player;
+            var fabaoids = FightMgr.Instance.FabaoMgr.GetFabaosByCamp(camp);
             if (fabaoids != null)
             {
                 // The starting value is float.MinValue, so the first candidate is always taken.
-                float min = float.MinValue;
+                float best = float.MinValue;
                 foreach (var id in fabaoids)
                 {
                     var fb = FightMgr.Instance.FabaoMgr.GetFaBao(id);
@@ -312,9 +312,9 @@ namespace XiaWorld.Fight
                         f += 100000; //有目标的飞宝加高分
                     f -= fb.FB_LockCount * 10000;   //锁定数越大，分越低
 
-                    if (f > min)
+                    if (f > best)
                     {
-                        min = f;
+                        best = f;
                         target = fb;
                     }
                 }
@@ -325,11 +325,10 @@ namespace XiaWorld.Fight
             if (justfb || target != null)
                 return target;
 
-            int enemycamp = (int)(Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend ? g_emFightCamp.Enemy : g_emFightCamp.Player);
-            var fightbodys = FightMgr.Instance.GetFightBodys((g_emFightCamp)enemycamp);
+            var fightbodys = FightMgr.Instance.GetFightBodys(camp);
             if (fightbodys != null)
             {
-                float minv = float.MinValue;
+                float bestv = float.MinValue;
                 foreach (var b in fightbodys)
                 {
                     if (b == null)
@@ -355,9 +354,9 @@ namespace XiaWorld.Fight
                         f -= 100000f;   //建筑减分
 
 
-                    if (f > minv)
+                    if (f > bestv)
                     {
-                        minv = f;
+                        bestv = f;
                         target = b;
                     }
                 }
@@ -455,9 +454,9 @@ namespace XiaWorld.Fight
                 //法宝独立时，若未联动则销毁法宝
                 if (OwnerNpc != null)
                 {
-                    var unfaobaiitem = OwnerNpc.Equip.UnEquipItem(g_emEquipType.AtkFabao, true, GridMgr.Inst.Postion2Key(Pos, false));
-                    if (unfaobaiitem != null)
-                        unfaobaiitem.SetActable(false);
+                    var unequipitem = OwnerNpc.Equip.UnEquipItem(g_emEquipType.AtkFabao, true, GridMgr.Inst.Postion2Key(Pos, false));
+                    if (unequipitem != null)
+                        unequipitem.SetActable(false);
                 }
                 KillSelf();
                 return;
@@ -488,15 +487,15 @@ namespace XiaWorld.Fight
                 if (!NeedLing)
                 {
                     // Fighter targets are re-evaluated every frame outside Atk, so an enemy
-                    // artifact that appears takes over. With r true only artifacts are searched,
-                    // and a null result keeps the current fighter.
+                    // artifact that appears takes over. With justfb true only artifacts are
+                    // searched, and a null result keeps the current fighter.
                     if (Target == null || !Target.FB_IsVaild || (State != g_emFaBaoState.Atk && Target.FB_Type == g_emFaBaoTargetType.FightBody))
                     {
                         //当前目标不是法宝、验证目标是否有更新
-                        bool r = Target != null && Target.FB_IsVaild && Target.FB_Type == g_emFaBaoTargetType.FightBody;
-                        var l = FindTarget(r);
-                        if (l != null || !r)
-                            SetTarget(l);
+                        bool justfb = Target != null && Target.FB_IsVaild && Target.FB_Type == g_emFaBaoTargetType.FightBody;
+                        var found = FindTarget(justfb);
+                        if (found != null || !justfb)
+                            SetTarget(found);
                         if (Target == null)
                             State = g_emFaBaoState.Idle;
                         else
@@ -563,7 +562,7 @@ namespace XiaWorld.Fight
                 // of 15 makes it twice as fast.
                 if (TargetHeight != 0)
                     HeightSpeed = 1 + Mathf.Abs(Height - TargetHeight) / 15f;
-                Pos += (Vector3)((Quaternion.Euler(0, 0, Ang) * Vector2.up) * MoveSpeed * HeightSpeed * dt);
+                Pos += (Quaternion.Euler(0, 0, Ang) * Vector2.up) * MoveSpeed * HeightSpeed * dt;
             }
 
 
@@ -663,7 +662,7 @@ namespace XiaWorld.Fight
             {
                 TargetAng = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg - 90f;
                 Ang = Mathf.LerpAngle(Ang, TargetAng, 4f * dt);
-                Pos += (Vector3)((Quaternion.Euler(0, 0, Ang) * Vector2.up) * 10f * dt);
+                Pos += (Quaternion.Euler(0, 0, Ang) * Vector2.up) * 10f * dt;
 
 
                 float r = FromItem.Fabao.GetProperty(g_emFaBaoP.LingRecover) * (1 + GetOwnerProperty("NpcFight_FabaoLingRecoverAddP")) * dt;
@@ -739,7 +738,6 @@ namespace XiaWorld.Fight
                 return fabaohelper ? true : false;
             }
 
-            var scale = Vector3.one;
             // Lerping by knocktime times dt moves a fixed fraction of the remaining gap each
             // frame, which is a fast-then-slow push.
             Vector3 p = Vector3.Lerp(Pos, knocktarget, knocktime * dt);
@@ -809,8 +807,6 @@ namespace XiaWorld.Fight
             TargetHeight = Target.FB_TargetHeight;
             Vector3 target = Target.FB_TargetPos;
 
-            FabaoBase f = Target as FabaoBase;
-
             //旋转方向
             Vector3 dir = (target - Pos).normalized;
             TargetAng = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg - 90f;
@@ -863,11 +859,10 @@ namespace XiaWorld.Fight
 
             if (Target.FB_Type == g_emFaBaoTargetType.FaBao)
             {
-                var o = EffectPool.Instance.GetEffect(hiteff, Pos, 2f);
-                FabaoBase f = Target as FabaoBase;
+                EffectPool.Instance.GetEffect(hiteff, Pos, 2f);
                 // Artifact-on-artifact hits are mutual: the attacker also takes a hit from its
                 // target.
-                FB_BeHit(f);
+                FB_BeHit(Target as FabaoBase);
             }
             else
             {
