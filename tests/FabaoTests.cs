@@ -51,7 +51,7 @@ public class FabaoTests : GameTest
     {
         FabaoBase a = Out(1, 3);
         Step(0.1f);
-        FabaoBase b = Npc(3).FightBody.CastFaboFromBag(NewItem("Item_FlyingSword", 100));
+        FabaoBase b = Npc(3).FightBody.CastFabaoFromBag(NewItem("Item_FlyingSword", 100));
         Step(0.1f);
         Assert.Same(b, a.Target);
         Assert.Same(a, b.Target);
@@ -90,7 +90,7 @@ public class FabaoTests : GameTest
     public void ArtifactHitsAreMutualAndKnockBackByBonusAndResistance()
     {
         FabaoBase a = Out(1, 3);
-        FabaoBase b = Npc(3).FightBody.CastFaboFromBag(NewItem("Item_FlyingSword", 100));
+        FabaoBase b = Npc(3).FightBody.CastFabaoFromBag(NewItem("Item_FlyingSword", 100));
         a.State = g_emFaBaoState.Atk;
         Vector3 p = b.Pos;
         b.FB_BeHit(a);
@@ -205,7 +205,7 @@ public class FabaoTests : GameTest
     public void APracticeArtifactStrikesWithoutDamage()
     {
         Npc(1).Equip.GetEquip(g_emEquipType.AtkFabao).AddLing(-100);
-        FabaoBase fab = Npc(2).FightBody.CastFaboFromBag(NewItem("Item_FlyingSword", 100), g_emFaBaoMode.Practice);
+        FabaoBase fab = Npc(2).FightBody.CastFabaoFromBag(NewItem("Item_FlyingSword", 100), g_emFaBaoMode.Practice);
         fab.SetTarget(Npc(3).FightBody);
         float min = float.MaxValue;
         for (int i = 0; i < 200; i++)
@@ -223,7 +223,7 @@ public class FabaoTests : GameTest
         ItemThing item = NewItem("Item_FlyingSword", 50);
         Npc(1).MoveTo(GridMgr.Inst.GetKey(12, 8));
         Npc(2).FightBody.FightBegin();
-        FabaoBase fab = Npc(4).FightBody.CastFaboFromBag(item, g_emFaBaoMode.Zhen);
+        FabaoBase fab = Npc(4).FightBody.CastFabaoFromBag(item, g_emFaBaoMode.Zhen);
         Step(0.1f);
         Assert.Same(Npc(2).FightBody, fab.Target);
         Npc(4).AddLing(-100);
@@ -252,7 +252,7 @@ public class FabaoTests : GameTest
         Assert.Equal(0, (20 - cloud.Ling) % 5);
         Assert.NotSame(cloud, sword.Target);
 
-        FabaoBase own = Npc(2).FightBody.CastFaboFromBag(NewItem("Item_FlyingSword", 100));
+        FabaoBase own = Npc(2).FightBody.CastFabaoFromBag(NewItem("Item_FlyingSword", 100));
         Step(0.1f);
         Assert.Same(cloud, own.Target);
         Step(10);

@@ -785,12 +785,12 @@ namespace XiaWorld.Fight
 
             RecallFaBao(true);
 
-            ItemThing faobitem = Npc.Equip.GetEquip(g_emEquipType.AtkFabao);
+            ItemThing fabaoitem = Npc.Equip.GetEquip(g_emEquipType.AtkFabao);
             // No fabao is created for an empty slot or an item with 0 ling.
-            if (faobitem == null || faobitem.LingV == 0)
+            if (fabaoitem == null || fabaoitem.LingV == 0)
                 return;
 
-            FabaoBase fab = FightMgr.Instance.FabaoMgr.CreateFaBao(faobitem, Npc);
+            FabaoBase fab = FightMgr.Instance.FabaoMgr.CreateFaBao(fabaoitem, Npc);
             if (Target != null && Target.FightBody != null)
                 fab.SetTarget(Target.FightBody);
 
@@ -798,7 +798,7 @@ namespace XiaWorld.Fight
 
         }
 
-        public FabaoBase CastFaboFromBag(ItemThing item, g_emFaBaoMode mode = g_emFaBaoMode.None)
+        public FabaoBase CastFabaoFromBag(ItemThing item, g_emFaBaoMode mode = g_emFaBaoMode.None)
         {
             FabaoBase fab = FightMgr.Instance.FabaoMgr.CreateFaBao(item, BindThing,0, mode);
             FabaoIDs.Add(fab.ID);
@@ -941,9 +941,9 @@ namespace XiaWorld.Fight
                         {
                             foreach (var t_label in tlabels)
                             {
-                                var t_nd = ThingMgr.Instance.GetPhysicalLable(t_label);
-                                if (t_nd != null && t_nd.Damages != null && t_nd.Damages.Count > 0)
-                                    dlabes.Add(t_nd);
+                                var t_labeldef = ThingMgr.Instance.GetPhysicalLable(t_label);
+                                if (t_labeldef != null && t_labeldef.Damages != null && t_labeldef.Damages.Count > 0)
+                                    dlabes.Add(t_labeldef);
                             }
                         }
                             
