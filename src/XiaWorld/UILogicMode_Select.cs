@@ -44,9 +44,9 @@ namespace XiaWorld
             // Validity and the own-tile darkness are read once here; item, building and plant
             // lookups skip the tile when it is invalid or dark, but zones and virtual buildings
             // only need a valid key.
-            bool vaild = GridMgr.Inst.KeyVaild(k);
+            bool valid = GridMgr.Inst.KeyVaild(k);
             bool dark = false;
-            bool dark2 = World.Instance.map.IsInDark(k);
+            bool keydark = World.Instance.map.IsInDark(k);
             int upkey = GridMgr.Inst.GetGrid(k, g_emGridDir.Up);
             if(GridMgr.Inst.KeyVaild(upkey))
             {
@@ -110,7 +110,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.Item:
                     {
-                        if(!vaild||dark2)break;
+                        if(!valid||keydark)break;
                         CurSelectThing = map.Things.GetThingAtGrid(k,g_emThingType.Item);
                         if(CurSelectThing == null || CurSelectThing.def.SelectAble == 0 || CurSelectThing.IsHide)
                         {
@@ -123,7 +123,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.Building:
                     {
-                        if(!vaild||dark2)break;
+                        if(!valid||keydark)break;
                         CurSelectThing = map.Things.GetThingAtGrid(k,g_emThingType.Building);
                         if(CurSelectThing == null || CurSelectThing.def.SelectAble == 0 || CurSelectThing.IsHide)
                         {
@@ -136,7 +136,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.Plant:
                     {
-                        if(!vaild||dark2)break;
+                        if(!valid||keydark)break;
                         CurSelectThing = map.Things.GetThingAtGrid(k,g_emThingType.Plant);
                         // Dead plants count as empty, so the cycle moves on to the next kind.
                         if(CurSelectThing == null || CurSelectThing.def.SelectAble == 0 || (CurSelectThing as PlantThing).PlantState == g_emPlantState.Dead || CurSelectThing.IsHide)
@@ -150,7 +150,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.PlantSpace:
                     {
-                        if(!vaild)break;
+                        if(!valid)break;
                         // A planting zone is looked up first, then a disciple planting zone on the
                         // same key.
                         CurSelectArea = AreaMgr.Instance.CheckArea(k,"Plant");
@@ -165,7 +165,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.RoomSpace:
                     {
-                         if(!vaild)break;
+                         if(!valid)break;
                         CurSelectArea = AreaMgr.Instance.CheckArea(k,"Room");
                         if(CurSelectArea == null)break;
                         CurSelectType = g_emSelectThingSort.RoomSpace;
@@ -174,7 +174,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.StorageSpace:
                     {
-                        if(!vaild)break;
+                        if(!valid)break;
                         CurSelectArea = AreaMgr.Instance.CheckArea(k,"Storage");
                         if(CurSelectArea == null)break;
                         CurSelectType = g_emSelectThingSort.StorageSpace;
@@ -183,7 +183,7 @@ namespace XiaWorld
                     }
                     case (int)g_emSelectThingSort.VBuilding:
                     {
-                        if(!vaild)break;
+                        if(!valid)break;
                         List<BuildingThing> bds= map.Things.GetVirtualBuildings(k);
                         if(bds!=null && bds.Count > 0)
                         {

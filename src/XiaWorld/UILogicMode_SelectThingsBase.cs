@@ -169,13 +169,13 @@ namespace XiaWorld
         public override void OnDraging(Vector3 pos, int key,int bnt)
         {
             if(bnt !=0 || !CanDrag || !IsDraging)return;
-            Vector3 pos2 = pos + new Vector3(0.5f,0.5f,0);
-            int key2 = GridMgr.Inst.Postion2Key(pos2);
+            Vector3 endpos = pos + new Vector3(0.5f,0.5f,0);
+            int endkey = GridMgr.Inst.Postion2Key(endpos);
             // The preview is rebuilt only when the cursor enters a new tile, because each rebuild
             // clears and repaints the whole rectangle.
-            if(key2 == lastkey)return;
-            lastkey = key2;
-            List<int> list = GridMgr.Inst.GetRectGrid(beginpos,pos2);
+            if(endkey == lastkey)return;
+            lastkey = endkey;
+            List<int> list = GridMgr.Inst.GetRectGrid(beginpos,endpos);
             int[] p1 =  GridMgr.Inst.Key2P(beginkey);
             int[] p2 =  GridMgr.Inst.Key2P(key);
             // The size hint uses the raw key rather than the offset position. Example: from tile
